@@ -1,6 +1,7 @@
 using L2J_Launcher.General;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Sentry;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -9,6 +9,7 @@ using System.ComponentModel;
 using L2J_Launcher.General;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
+using Sentry;
 
 namespace L2J_Launcher.Functionallity
 {

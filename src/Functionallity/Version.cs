@@ -7,6 +7,7 @@ using L2J_Launcher.Properties;
 using L2J_Launcher.General;
 using System.ComponentModel;
 using Newtonsoft.Json;
+using Sentry;
 
 namespace L2J_Launcher.Functionallity
 {
@@ -36,7 +37,7 @@ namespace L2J_Launcher.Functionallity
         {
             WebClient webClient = new WebClient();
             webClient.DownloadFileCompleted += new AsyncCompletedEventHandler(dataDownloadCompleted);
-            webClient.DownloadFileAsync(new Uri("https://files.example/L2J_Client_Files/master/data.json"), Constants.rootPath + "/data.json");
+            webClient.DownloadFileAsync(new Uri(Constants.githubPath + "/data.json"), Constants.rootPath + "/data.json");
 
         }
 

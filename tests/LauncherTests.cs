@@ -1,0 +1,191 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Forms;
+using L2J_Launcher.General;
+using L2J_Launcher.Properties;
+using Xunit;
+
+namespace L2J_Launcher.Tests
+{
+    // Each test serves a temporary folder over HTTP on 127.0.0.1 and runs the real Form1 on an STA thread.
+    public class LauncherTests : IDisposable
+    {
+        private const string GameTree = "'top': {'path': '/top.txt', 'type': 'file'}, 'system': {'path': '/system', 'type': 'folder', 'items': {"
+            + "'ini': {'path': '/system/l2.ini', 'type': 'file'}, 'data': {'path': '/system/data', 'type': 'folder', 'items': {"
+            + "'dat': {'path': '/system/data/item.dat', 'type': 'file'}}}}}";
+
+        // Mono's WinForms posts async completions to the first thread that made a control, so every test runs on this one.
+        private static readonly BlockingCollection<Action> formThread = StartFormThread();
+        private readonly string server = NewFolder();
+        private readonly string root = NewFolder();
+        private readonly HttpListener listener = new HttpListener();
+        private readonly List<string> requested = new List<string>();
+        private readonly List<Form> boxes = new List<Form>();
+
+        public LauncherTests()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            listener.Prefixes.Add(address + "/");
+            listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+            Constants.rootPath = root;
+            Constants.githubPath = Constants.launcherPath = address;
+            Constants.launcherRootPath = root + "/LauncherUpdate";
+        }
+
+        public void Dispose()
+        {
+            listener.Close();
+            Directory.Delete(server, true);
+            Directory.Delete(root, true);
+        }
+
+        [Fact]
+        public void PatchUpdateDownloadsEveryGameFileAndSavesTheVersion()
+        {
+            Settings.Default.PATCH_VERSION = "1";
+            Publish("{'info': {'launcher_version': '1.0', 'patch_version': '2'}, " + GameTree + ", "
+                + "'launcher': {'path': '/Launcher/L2J_Launcher.exe', 'type': 'file'}, 'escape': {'path': '/../escaped.txt', 'type': 'file'}}",
+                "/top.txt", "/system/l2.ini", "/system/data/item.dat", "/Launcher/L2J_Launcher.exe", "/escaped.txt");
+
+            Form1 form = Run(f => Settings.Default.PATCH_VERSION == "2");
+
+            Assert.Equal("/system/data/item.dat", File.ReadAllText(root + "/system/data/item.dat"));
+            Assert.True(File.Exists(root + "/top.txt") && File.Exists(root + "/system/l2.ini"));
+            Assert.False(File.Exists(root + "/Launcher/L2J_Launcher.exe") || File.Exists(root + "/../escaped.txt"));
+            Assert.DoesNotContain("/Launcher/L2J_Launcher.exe", requested);
+            Assert.DoesNotContain("/escaped.txt", requested);
+            Assert.Equal("Play Now", form.GetPlayButton().Text);
+            Assert.True(form.GetPlayButton().Enabled);
+            Assert.False(File.Exists(root + "/data.json"));
+        }
+
+        [Fact]
+        public void UpToDateFetchesOnlyDataJson()
+        {
+            Settings.Default.PATCH_VERSION = "2";
+            Publish("{'info': {'launcher_version': '1.0', 'patch_version': '2'}, " + GameTree + "}", "/top.txt", "/system/l2.ini", "/system/data/item.dat");
+
+            Form1 form = Run(f => f.GetProgressBar().Value == 100);
+
+            Assert.Equal(new[] { "/data.json" }, requested);
+            Assert.True(form.GetPlayButton().Enabled && form.GetFixButton().Enabled);
+            Assert.Single(boxes);
+            Assert.False(File.Exists(root + "/data.json"));
+        }
+
+        private static BlockingCollection<Action> StartFormThread()
+        {
+            BlockingCollection<Action> work = new BlockingCollection<Action>();
+            Thread thread = new Thread(() =>
+            {
+                foreach (Action action in work.GetConsumingEnumerable())
+                {
+                    action();
+                }
+            });
+            thread.IsBackground = true;
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            return work;
+        }
+
+        private static string NewFolder()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        // Writes data.json and each file (its own path as content) into the served folder.
+        private void Publish(string data, params string[] files)
+        {
+            File.WriteAllText(server + "/data.json", data);
+            foreach (string file in files)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(server + file));
+                File.WriteAllText(server + file, file);
+            }
+        }
+
+        private void Serve()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                string path = context.Request.Url.AbsolutePath;
+                lock (requested)
+                {
+                    requested.Add(path);
+                }
+                if (File.Exists(server + path))
+                {
+                    byte[] body = File.ReadAllBytes(server + path);
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                }
+                else
+                {
+                    context.Response.StatusCode = 404;
+                }
+                context.Response.Close();
+            }
+        }
+
+        // Runs Form1 until done holds with no message box open (each box is closed as it shows), or 30 seconds pass.
+        private Form1 Run(Func<Form1, bool> done)
+        {
+            Form1 form = null;
+            Exception error = null;
+            ManualResetEvent finished = new ManualResetEvent(false);
+            ThreadExceptionEventHandler record = (s, e) => error = e.Exception;
+            formThread.Add(() =>
+            {
+                Application.ThreadException += record;
+                form = new Form1();
+                DateTime end = DateTime.Now.AddSeconds(30);
+                System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+                timer.Tick += (s, e) =>
+                {
+                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Assembly != typeof(Form1).Assembly);
+                    if (box != null)
+                    {
+                        if (!boxes.Contains(box))
+                        {
+                            boxes.Add(box);
+                        }
+                        box.Close();
+                    }
+                    else if (done(form) || DateTime.Now > end)
+                    {
+                        form.Close();
+                    }
+                };
+                timer.Start();
+                Application.Run(form);
+                timer.Dispose();
+                Application.ThreadException -= record;
+                finished.Set();
+            });
+            finished.WaitOne();
+            Assert.Null(error);
+            return form;
+        }
+    }
+}
