@@ -48,6 +48,7 @@ namespace L2J_Launcher
             this.playButton.TabIndex = 1;
             this.playButton.Text = "Play Now";
             this.playButton.UseVisualStyleBackColor = true;
+            this.playButton.Click += new System.EventHandler(this.playButton_Click);
             // 
             // fixButton
             // 
@@ -57,6 +58,7 @@ namespace L2J_Launcher
             this.fixButton.TabIndex = 2;
             this.fixButton.Text = "Fix";
             this.fixButton.UseVisualStyleBackColor = true;
+            this.fixButton.Click += new System.EventHandler(this.fixButton_Click);
             // 
             // Form1
             // 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -27,6 +28,7 @@ namespace L2J_Launcher.Tests
         private readonly HttpListener listener = new HttpListener();
         private readonly List<string> requested = new List<string>();
         private readonly List<Form> boxes = new List<Form>();
+        private bool timedOut;
 
         public LauncherTests()
         {
@@ -83,6 +85,28 @@ namespace L2J_Launcher.Tests
             Assert.False(File.Exists(root + "/data.json"));
         }
 
+        [Fact]
+        public void PlayStartsTheGameClient()
+        {
+            Settings.Default.PATCH_VERSION = "2";
+            Publish("{'info': {'launcher_version': '1.0', 'patch_version': '2'}}");
+            WriteScript("/system/l2.exe", root + "/played");
+
+            RunAndClick(f => f.GetPlayButton(), () => File.Exists(root + "/played"));
+        }
+
+        [Fact]
+        public void FixDownloadsEveryFileAgain()
+        {
+            Settings.Default.PATCH_VERSION = "2";
+            Publish("{'info': {'launcher_version': '1.0', 'patch_version': '2'}, " + GameTree + "}", "/top.txt", "/system/l2.ini", "/system/data/item.dat");
+
+            RunAndClick(f => f.GetFixButton(), () => Settings.Default.PATCH_VERSION == "2");
+
+            Assert.True(File.Exists(root + "/top.txt"));
+            Assert.Equal(2, requested.Count(path => path == "/data.json"));
+        }
+
         private static BlockingCollection<Action> StartFormThread()
         {
             BlockingCollection<Action> work = new BlockingCollection<Action>();
@@ -117,6 +141,14 @@ namespace L2J_Launcher.Tests
             }
         }
 
+        // Writes an executable shell script at rootPath + path that writes the marker file.
+        private void WriteScript(string path, string marker)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(root + path));
+            File.WriteAllText(root + path, "#!/bin/sh\necho started > '" + marker + "'\n");
+            Process.Start("chmod", "+x '" + root + path + "'").WaitForExit();
+        }
+
         private void Serve()
         {
             while (listener.IsListening)
@@ -148,7 +180,7 @@ namespace L2J_Launcher.Tests
             }
         }
 
-        // Runs Form1 until done holds with no message box open (each box is closed as it shows), or 30 seconds pass.
+        // Runs Form1 until done holds with no message box open (each box is closed as it shows); fails after 30 seconds.
         private Form1 Run(Func<Form1, bool> done)
         {
             Form1 form = null;
@@ -172,7 +204,7 @@ namespace L2J_Launcher.Tests
                         }
                         box.Close();
                     }
-                    else if (done(form) || DateTime.Now > end)
+                    else if (done(form) || (timedOut = DateTime.Now > end))
                     {
                         form.Close();
                     }
@@ -185,7 +217,24 @@ namespace L2J_Launcher.Tests
             });
             finished.WaitOne();
             Assert.Null(error);
+            Assert.False(timedOut);
             return form;
+        }
+
+        // Runs Form1, clicks the button once it is enabled, and ends when done holds.
+        private void RunAndClick(Func<Form1, Button> button, Func<bool> done)
+        {
+            bool clicked = false;
+            Run(f =>
+            {
+                if (!clicked && button(f).Enabled)
+                {
+                    clicked = true;
+                    button(f).PerformClick();
+                    return false;
+                }
+                return clicked && done();
+            });
         }
     }
 }
