@@ -107,6 +107,40 @@ namespace L2J_Launcher.Tests
             Assert.Equal(2, requested.Count(path => path == "/data.json"));
         }
 
+        [Fact]
+        public void SelfUpdateFetchesTheLauncherStartsTheUpdaterAndExits()
+        {
+            Settings.Default.PATCH_VERSION = "2";
+            Publish("{'info': {'launcher_version': '1.1', 'patch_version': '2', 'updater_path': '/updater.sh'}, 'top': {'path': '/top.txt', 'type': 'file'}, "
+                + "'launcher': {'path': '/Launcher', 'type': 'folder', 'items': {'exe': {'path': '/Launcher/L2J_Launcher.exe', 'type': 'file'}}}}",
+                "/top.txt", "/Launcher/L2J_Launcher.exe");
+            WriteScript("/updater.sh", root + "/updated");
+            LauncherUpdater updater = null;
+
+            // Only the launcher's own Application.Exit ends this run.
+            Run(f =>
+            {
+                updater = Application.OpenForms.OfType<LauncherUpdater>().FirstOrDefault() ?? updater;
+                return false;
+            });
+
+            Assert.Equal("/Launcher/L2J_Launcher.exe", File.ReadAllText(Constants.launcherRootPath + "/Launcher/L2J_Launcher.exe"));
+            Assert.Equal("100%", updater.GetProgressBarLabel().Text);
+            Assert.DoesNotContain("/top.txt", requested);
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(root + "/updated"), 5000));
+        }
+
+        [Fact]
+        public void FailedCheckShowsAnErrorAndKeepsTheButtonsDisabled()
+        {
+            Publish(null, "/top.txt");
+
+            Form1 form = Run(f => boxes.Count == 1);
+
+            Assert.Equal(new[] { "/data.json" }, requested);
+            Assert.False(form.GetPlayButton().Enabled || form.GetFixButton().Enabled);
+        }
+
         private static BlockingCollection<Action> StartFormThread()
         {
             BlockingCollection<Action> work = new BlockingCollection<Action>();
@@ -130,10 +164,13 @@ namespace L2J_Launcher.Tests
             return path;
         }
 
-        // Writes data.json and each file (its own path as content) into the served folder.
+        // Writes data.json (none when null) and each file (its own path as content) into the served folder.
         private void Publish(string data, params string[] files)
         {
-            File.WriteAllText(server + "/data.json", data);
+            if (data != null)
+            {
+                File.WriteAllText(server + "/data.json", data);
+            }
             foreach (string file in files)
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(server + file));
@@ -186,34 +223,41 @@ namespace L2J_Launcher.Tests
             Form1 form = null;
             Exception error = null;
             ManualResetEvent finished = new ManualResetEvent(false);
-            ThreadExceptionEventHandler record = (s, e) => error = e.Exception;
             formThread.Add(() =>
             {
-                Application.ThreadException += record;
-                form = new Form1();
-                DateTime end = DateTime.Now.AddSeconds(30);
                 System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
-                timer.Tick += (s, e) =>
+                try
                 {
-                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Assembly != typeof(Form1).Assembly);
-                    if (box != null)
+                    form = new Form1();
+                    DateTime end = DateTime.Now.AddSeconds(30);
+                    timer.Tick += (s, e) =>
                     {
-                        if (!boxes.Contains(box))
+                        Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Assembly != typeof(Form1).Assembly);
+                        if (box != null)
                         {
-                            boxes.Add(box);
+                            if (!boxes.Contains(box))
+                            {
+                                boxes.Add(box);
+                            }
+                            box.Close();
                         }
-                        box.Close();
-                    }
-                    else if (done(form) || (timedOut = DateTime.Now > end))
-                    {
-                        form.Close();
-                    }
-                };
-                timer.Start();
-                Application.Run(form);
-                timer.Dispose();
-                Application.ThreadException -= record;
-                finished.Set();
+                        else if ((timedOut = DateTime.Now > end) || done(form))
+                        {
+                            form.Close();
+                        }
+                    };
+                    timer.Start();
+                    Application.Run(form);
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                }
+                finally
+                {
+                    timer.Dispose();
+                    finished.Set();
+                }
             });
             finished.WaitOne();
             Assert.Null(error);
