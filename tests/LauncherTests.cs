@@ -21,7 +21,7 @@ namespace L2J_Launcher.Tests
             + "'ini': {'path': '/system/l2.ini', 'type': 'file'}, 'data': {'path': '/system/data', 'type': 'folder', 'items': {"
             + "'dat': {'path': '/system/data/item.dat', 'type': 'file'}}}}}";
 
-        // Mono's WinForms posts async completions to the first thread that made a control, so every test runs on this one.
+        // Under Mono, WebClient's completions reach only the first thread that ran WinForms: every test runs on this one.
         private static readonly BlockingCollection<Action> formThread = StartFormThread();
         private readonly string server = NewFolder();
         private readonly string root = NewFolder();
