@@ -20,6 +20,7 @@ namespace L2J_Launcher.Tests
         private const string GameTree = "'top': {'path': '/top.txt', 'type': 'file'}, 'system': {'path': '/system', 'type': 'folder', 'items': {"
             + "'ini': {'path': '/system/l2.ini', 'type': 'file'}, 'data': {'path': '/system/data', 'type': 'folder', 'items': {"
             + "'dat': {'path': '/system/data/item.dat', 'type': 'file'}}}}}";
+        private static readonly string[] GameFiles = { "/top.txt", "/system/l2.ini", "/system/data/item.dat" };
 
         // Under Mono, WebClient's completions reach only the first thread that ran WinForms: every test runs on this one.
         private static readonly BlockingCollection<Action> formThread = StartFormThread();
@@ -57,7 +58,7 @@ namespace L2J_Launcher.Tests
             Settings.Default.PATCH_VERSION = "1";
             Publish("{'info': {'launcher_version': '1.0', 'patch_version': '2'}, " + GameTree + ", "
                 + "'launcher': {'path': '/Launcher/L2J_Launcher.exe', 'type': 'file'}, 'escape': {'path': '/../escaped.txt', 'type': 'file'}}",
-                "/top.txt", "/system/l2.ini", "/system/data/item.dat", "/Launcher/L2J_Launcher.exe", "/escaped.txt");
+                GameFiles.Concat(new[] { "/Launcher/L2J_Launcher.exe", "/escaped.txt" }).ToArray());
 
             Form1 form = Run(f => Settings.Default.PATCH_VERSION == "2");
 
@@ -75,7 +76,7 @@ namespace L2J_Launcher.Tests
         public void UpToDateFetchesOnlyDataJson()
         {
             Settings.Default.PATCH_VERSION = "2";
-            Publish("{'info': {'launcher_version': '1.0', 'patch_version': '2'}, " + GameTree + "}", "/top.txt", "/system/l2.ini", "/system/data/item.dat");
+            Publish("{'info': {'launcher_version': '1.0', 'patch_version': '2'}, " + GameTree + "}", GameFiles);
 
             Form1 form = Run(f => f.GetProgressBar().Value == 100);
 
@@ -99,7 +100,7 @@ namespace L2J_Launcher.Tests
         public void FixDownloadsEveryFileAgain()
         {
             Settings.Default.PATCH_VERSION = "2";
-            Publish("{'info': {'launcher_version': '1.0', 'patch_version': '2'}, " + GameTree + "}", "/top.txt", "/system/l2.ini", "/system/data/item.dat");
+            Publish("{'info': {'launcher_version': '1.0', 'patch_version': '2'}, " + GameTree + "}", GameFiles);
 
             RunAndClick(f => f.GetFixButton(), () => Settings.Default.PATCH_VERSION == "2");
 
