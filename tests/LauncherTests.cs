@@ -55,12 +55,12 @@ namespace L2J_Launcher.Tests
         [Fact]
         public void PatchUpdateDownloadsEveryGameFileAndSavesTheVersion()
         {
-            Settings.Default.PATCH_VERSION = "1";
-            Publish("{'info': {'launcher_version': '1.0', 'patch_version': '2'}, " + GameTree + ", "
+            Settings.Default.PATCH_VERSION = "1.9";
+            Publish("{'info': {'launcher_version': '1.0', 'patch_version': '1.10'}, " + GameTree + ", "
                 + "'launcher': {'path': '/Launcher/L2J_Launcher.exe', 'type': 'file'}, 'escape': {'path': '/../escaped.txt', 'type': 'file'}}",
                 GameFiles.Concat(new[] { "/Launcher/L2J_Launcher.exe", "/escaped.txt" }).ToArray());
 
-            Form1 form = Run(f => Settings.Default.PATCH_VERSION == "2");
+            Form1 form = Run(f => Settings.Default.PATCH_VERSION == "1.10");
 
             Assert.Equal("/system/data/item.dat", File.ReadAllText(root + "/system/data/item.dat"));
             Assert.True(File.Exists(root + "/top.txt") && File.Exists(root + "/system/l2.ini"));
@@ -112,7 +112,8 @@ namespace L2J_Launcher.Tests
         public void SelfUpdateFetchesTheLauncherStartsTheUpdaterAndExits()
         {
             Settings.Default.PATCH_VERSION = "2";
-            Publish("{'info': {'launcher_version': '1.1', 'patch_version': '2', 'updater_path': '/updater.sh'}, 'top': {'path': '/top.txt', 'type': 'file'}, "
+            Settings.Default["LAUNCHER_VERSION"] = "1.9";
+            Publish("{'info': {'launcher_version': '1.10', 'patch_version': '2', 'updater_path': '/updater.sh'}, 'top': {'path': '/top.txt', 'type': 'file'}, "
                 + "'launcher': {'path': '/Launcher', 'type': 'folder', 'items': {'exe': {'path': '/Launcher/L2J_Launcher.exe', 'type': 'file'}}}}",
                 "/top.txt", "/Launcher/L2J_Launcher.exe");
             WriteScript("/updater.sh", root + "/updated");

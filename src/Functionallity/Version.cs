@@ -75,7 +75,7 @@ namespace L2J_Launcher.Functionallity
 
         private void checkLauncherVersion(JObject data)
         {
-            if (((String)data["info"]["launcher_version"]).CompareTo((string)Settings.Default.LAUNCHER_VERSION) > 0)
+            if (compareVersions((String)data["info"]["launcher_version"], (string)Settings.Default.LAUNCHER_VERSION) > 0)
             {
                 MessageBox.Show("There's an update for this launcher,  please wait for the download to begin.");
                 LauncherUpdater auto = new LauncherUpdater(calledFromForm, data);
@@ -91,7 +91,7 @@ namespace L2J_Launcher.Functionallity
 
         private void checkPatchVersion(JObject data)
         {
-            if (((String)data["info"]["patch_version"]).CompareTo((string)Settings.Default.PATCH_VERSION) > 0)
+            if (compareVersions((String)data["info"]["patch_version"], (string)Settings.Default.PATCH_VERSION) > 0)
             {
                 MessageBox.Show("There's an update for this patch,  please wait for the download to begin.");
                 Downloader auto = new Downloader(data, calledFromForm );
@@ -107,6 +107,20 @@ namespace L2J_Launcher.Functionallity
                 MessageBox.Show("You files are updated.");
 
             }
+        }
+
+        // Compares the dot-separated parts as numbers, so "1.10" is above "1.9"; a part that is missing or not a number counts as -1, so "" (set by Fix) is below every version.
+        private static int compareVersions(string a, string b)
+        {
+            string[] x = a.Split('.'), y = b.Split('.');
+            for (int i = 0; i < Math.Max(x.Length, y.Length); i++)
+            {
+                int p, q;
+                if (i >= x.Length || !int.TryParse(x[i], out p)) p = -1;
+                if (i >= y.Length || !int.TryParse(y[i], out q)) q = -1;
+                if (p != q) return p.CompareTo(q);
+            }
+            return 0;
         }
 
     }
