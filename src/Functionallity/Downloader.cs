@@ -130,7 +130,7 @@ namespace L2J_Launcher.Functionallity
                 ((Form1)calledFromForm).GetPlayButton().Enabled = true;
                 ((Form1)calledFromForm).GetFixButton().Enabled = true;
 
-                Properties.Settings.Default.PATCH_VERSION = ((object)data["info"]["patch_version"]).ToString();
+                Properties.Settings.Default.PATCH_VERSION = data["info"]["patch_version"].ToString();
                 Properties.Settings.Default.Save();
             }
         }

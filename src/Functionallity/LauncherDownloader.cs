@@ -124,7 +124,7 @@ namespace L2J_Launcher.Functionallity
                 WebClient web = new WebClient();
                 web.DownloadFileCompleted += new AsyncCompletedEventHandler(Completed);
                 web.DownloadProgressChanged += new DownloadProgressChangedEventHandler(ProgressChanged);
-                web.DownloadFileAsync(new Uri(Constants.launcherPath +  fileToDownload.ToString()), Constants.launcherRootPath + fileToDownload.ToString());
+                web.DownloadFileAsync(new Uri(Constants.launcherPath +  fileToDownload), Constants.launcherRootPath + fileToDownload);
                 return;
             }
 
@@ -167,7 +167,7 @@ namespace L2J_Launcher.Functionallity
         public void ShowProgress()
         {
             ((LauncherUpdater)calledFromForm).GetProgressBar().Value = (int)((receivedProgress / totalProgress) * 100);
-            ((LauncherUpdater)calledFromForm).GetProgressBarLabel().Text = Convert.ToString((int)((receivedProgress / totalProgress) * 100) + "%"); 
+            ((LauncherUpdater)calledFromForm).GetProgressBarLabel().Text = (int)((receivedProgress / totalProgress) * 100) + "%"; 
         }
 
         private void UpdateApplication(string tempFilePath, string currentPath, string newPath)

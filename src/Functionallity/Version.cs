@@ -75,7 +75,7 @@ namespace L2J_Launcher.Functionallity
 
         private void checkLauncherVersion(JObject data)
         {
-            if (compareVersions((String)data["info"]["launcher_version"], (string)Settings.Default.LAUNCHER_VERSION) > 0)
+            if (compareVersions((String)data["info"]["launcher_version"], Settings.Default.LAUNCHER_VERSION) > 0)
             {
                 MessageBox.Show("There's an update for this launcher,  please wait for the download to begin.");
                 LauncherUpdater auto = new LauncherUpdater(calledFromForm, data);
@@ -91,7 +91,7 @@ namespace L2J_Launcher.Functionallity
 
         private void checkPatchVersion(JObject data)
         {
-            if (compareVersions((String)data["info"]["patch_version"], (string)Settings.Default.PATCH_VERSION) > 0)
+            if (compareVersions((String)data["info"]["patch_version"], Settings.Default.PATCH_VERSION) > 0)
             {
                 MessageBox.Show("There's an update for this patch,  please wait for the download to begin.");
                 Downloader auto = new Downloader(data, calledFromForm );
