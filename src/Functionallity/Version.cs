@@ -61,13 +61,13 @@ namespace L2J_Launcher.Functionallity
                 MessageBox.Show("We can't verify your files now. Please try later, our ftp server is offline.");
                 return;
             }
-            JObject o1;
+            JObject data;
             using (StreamReader file = File.OpenText(Constants.rootPath + "/data.json"))
             using (JsonTextReader reader = new JsonTextReader(file))
             {
-                o1 = (JObject)JObject.ReadFrom(reader);
+                data = (JObject)JObject.ReadFrom(reader);
                 reader.Close();
-                checkLauncherVersion(o1);
+                checkLauncherVersion(data);
             }
         }
 
@@ -78,9 +78,9 @@ namespace L2J_Launcher.Functionallity
             if (compareVersions((String)data["info"]["launcher_version"], Settings.Default.LAUNCHER_VERSION) > 0)
             {
                 MessageBox.Show("There's an update for this launcher,  please wait for the download to begin.");
-                LauncherUpdater auto = new LauncherUpdater(calledFromForm, data);
-                auto.Show();
-                auto.downloadFiles();
+                LauncherUpdater updater = new LauncherUpdater(calledFromForm, data);
+                updater.Show();
+                updater.downloadFiles();
    
             }
             else
@@ -94,8 +94,8 @@ namespace L2J_Launcher.Functionallity
             if (compareVersions((String)data["info"]["patch_version"], Settings.Default.PATCH_VERSION) > 0)
             {
                 MessageBox.Show("There's an update for this patch,  please wait for the download to begin.");
-                Downloader auto = new Downloader(data, calledFromForm );
-                auto.DownloadAllFiles();
+                Downloader downloader = new Downloader(data, calledFromForm );
+                downloader.DownloadAllFiles();
 
             }
             else
