@@ -128,7 +128,7 @@ namespace L2J_Launcher.Functionallity
                 return;
             }
 
-            // downloadnutie on vsetkych suborov v on zasobniku, spusti updater a exitne aplikaciu
+            // downloadnutie vsetkych suborov v zasobniku, spusti updater a exitne aplikaciu
             MessageBox.Show("The launcher updated successfully");
             Process.Start(Constants.rootPath + data["info"]["updater_path"].ToString());
             Application.Exit();
